@@ -1,0 +1,719 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using GARREREL_Geometrie_Source;
+using GARREREL_Geometrie_Source.SourceTriangle;
+using GARREREL_RibbonViewerTabs;
+using GARREREL_RibbonViewerTabs.Base;
+using GARREREL_RibbonViewerTabs.SceneSave;
+using GARREREL_RibbonViewerTabs.WindowGuis;
+using GARREREL_Viewer_Source_2;
+using GARREREL_Viewer_Source_2.Gui;
+using Microsoft.Win32;
+using GARREREL_DicomImport;
+using System.ComponentModel;
+using GARREREL_DicomImport.GARREREL_MarchingCubes;
+using System.Diagnostics;
+using System.IO;
+using Microsoft.Windows.Controls.Ribbon;
+using GARREREL_ByteBitmap.GreyValueLookUpTables;
+using GARREREL_BackgroundWorkerGui;
+using GARREREL_Geometrie_IOFunctions;
+using GARREREL_Geometrie_IOFunctions.Triangles;
+using System.Xml;
+using System.Globalization;
+namespace TorroLor.Tabs
+{
+    public class ViewerDemoTab : AbstractTabAddOn
+    {
+        /// <summary>
+        /// The resource URIs are built from the name of the assembly that calls this constructor,
+        /// not necessarily the assembly that declares the class.
+        /// </summary>
+        private readonly Uri _uir = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/BinaraImageIcon_garrerel.gif",
+            UriKind.RelativeOrAbsolute);
+
+        private readonly Uri _uir2 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/loadImage.png",
+            UriKind.RelativeOrAbsolute);
+
+        private readonly Uri _uir3 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/savePolygonMesh.png",
+            UriKind.RelativeOrAbsolute);
+
+        private readonly Uri _uir4 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/saveImage.png",
+            UriKind.RelativeOrAbsolute);
+
+        private readonly Uri _uir5 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/save_to_disk.png",
+            UriKind.RelativeOrAbsolute);
+
+        private readonly Uri _uir6 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/Viewer_screenshot.png",
+            UriKind.RelativeOrAbsolute);
+        private readonly Uri _uirbla1 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/Color-Schema-Bones-Enhenced.png",
+          UriKind.RelativeOrAbsolute);
+
+        private readonly Uri _reload_data = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/GUI-set_image_prozessing-icon.png",
+         UriKind.RelativeOrAbsolute);
+        public bool UseMaxDicomSize = true;
+
+
+        private bool SetVoxelTo0SliceHeigthSlice0 = true;
+        private int _volumeBindingIndex = -1;
+        private byte iso_value_for_color = 100;
+        private bool autoSubSampling_Dicom = true;
+        private int maxSizeOfSides = 512;
+        private int MaxDimZ = 200;
+        private GarrerelBackgroundWorker _backgroundWorker;
+        private bool _debug_save_dicom_display_data = false;
+        public ViewerDemoTab(ViewerManager viewerManager, RenderPanelGui panel, RenderSourceDataManager renderSourceDataManager)
+            : base(viewerManager, panel, renderSourceDataManager)
+        {
+            _backgroundWorker = GarrerelBackgroundWorker.GenerateWorker(_backgroundWorker_DoWork, _backgroundWorker_RunWorkerCompleted_1, _backgroundWorker_RunWorkerCompleted, "Editing...");
+
+            // The bone scheme is the starting colour table, the same one the "Knochen-Schema"
+            // button sets.
+            SetVolumeColorLookupTable(GARREREL_ByteBitmap.GreyValueLookUpTables.ColorTranslationTable.MedicalBones());
+
+            panel.HideCS();
+        }
+
+        protected override void OnPanelPicked(object sender, PickedArgs args)
+        {
+        }
+
+        protected override RibbonTab CreateTabs()
+        {
+            RibbonTab tab = new RibbonTab();
+            tab.Header = "Medical";
+            tab.IsSelected = true;
+            RibbonGroup groupViewer = new RibbonGroup();
+            groupViewer.Header = "GARREREL_DR_Sample_Viewer " + Assembly.GetEntryAssembly().GetName().Version;
+            groupViewer.ClipToBounds = false;
+            int width = 75;
+            RibbonButton btnScreenshot = new RibbonButton();
+            btnScreenshot.Width = width;
+            btnScreenshot.ToolTip = "Load Dicom Data";
+            btnScreenshot.Name = "Button1";
+            btnScreenshot.Label = "Load3D Data";
+            btnScreenshot.LargeImageSource = new BitmapImage(_uir2);
+            btnScreenshot.Click += LoadDicomDataCliclked;
+
+            Border b = new Border();
+            b.Width = 185;
+            b.Height = 60;
+            b.ToolTip = "Drag Garrerel Dicom File In";
+            b.BorderBrush = new SolidColorBrush(System.Windows.Media.Colors.DarkGray);
+            b.Background = new SolidColorBrush(Colors.Transparent);
+            b.BorderThickness = new Thickness(1);
+            Label lblVon = new Label();
+            lblVon.Content = "Drag in Garrerel dicom procesed data";
+            lblVon.FontStyle = FontStyles.Italic;
+            lblVon.VerticalAlignment = VerticalAlignment.Center;
+            lblVon.HorizontalAlignment = HorizontalAlignment.Center;
+            b.Child = lblVon;
+            b.AllowDrop = true;
+            b.DragEnter += new System.Windows.DragEventHandler(delegate(object sender, System.Windows.DragEventArgs e)
+            {
+                // DragEnter only refuses drops of several files. The extension is not checked
+                // until Drop.
+                if (e.Data.GetDataPresent(DataFormats.FileDrop) == true)
+                {
+                    String[] strings = (String[])e.Data.GetData(DataFormats.FileDrop);
+
+                    if (strings.Length != 1)
+                    {
+                        e.Effects = DragDropEffects.None;
+                    }
+                }
+            });
+            b.Drop += delegate(object sender, System.Windows.DragEventArgs e)
+            {
+                String[] allfiles = (String[])e.Data.GetData(DataFormats.FileDrop);
+
+
+                // The drop also checks for a single file, since Drop can fire without DragEnter
+                // having rejected anything.
+                if (allfiles.Length == 1)
+                {
+                    // The extension comparison is case-sensitive, so ".GARREREL" or ".Ktcax" files
+                    // are ignored without any message.
+                    if (Path.GetExtension(allfiles[0]) == ".garrerel")
+                    {
+                        ByteDicomList byteDicomList = null;
+                        var worker = GarrerelBackgroundWorker.GenerateWorker(delegate(object sender2, DoWorkEventArgs args)
+                        {
+                            string info;
+                            // On failure byteDicomList stays null, so the completion delegate adds
+                            // nothing.
+                            if (!DicomReader.ReadGarrerelDicomListFile(allfiles[0], out byteDicomList, out info))
+                            {
+                                var ret = MessageBox.Show("Reading garrerel dicom data failed: " + info);
+                            }
+                        }, delegate(object sender2, RunWorkerCompletedEventArgs args)
+                        {
+                            if (byteDicomList != null)
+                            {
+                                // Dropped lists go through the same padding and gradient steps as
+                                // lists from the dialog.
+                                CheckDicomList(byteDicomList);
+                            }
+                        }, delegate(object sender2, RunWorkerCompletedEventArgs e2)
+                        {
+                        }, "Loading: ", isProgressModel: false);
+                        worker.RunWorkerAsync();
+                    }
+                    if (Path.GetExtension(allfiles[0]) == ".ktcax")
+                    {
+                        LoadSceneObject(allfiles[0]);
+                    }
+                }
+            };
+
+            Slider slider1 = new Slider();
+            slider1.Orientation = System.Windows.Controls.Orientation.Vertical;
+            slider1.AutoToolTipPlacement = System.Windows.Controls.Primitives.AutoToolTipPlacement.TopLeft;
+            slider1.AutoToolTipPrecision = 0;
+            // Minimum 0 and maximum 255 keep the cast to byte in the change handler within range.
+            slider1.Minimum = 0;
+            slider1.Maximum = 255;
+            // The slider starts at the stored threshold, so the iso button and the mesh export use
+            // the same value until the slider is moved.
+            slider1.Value = iso_value_for_color;
+            slider1.IsSnapToTickEnabled = true;
+            // Snapping to ticks moves the value in steps of 10.
+            slider1.TickFrequency = 10;
+            slider1.TickPlacement = System.Windows.Controls.Primitives.TickPlacement.None;
+            slider1.ValueChanged += delegate(object sender, RoutedPropertyChangedEventArgs<double> args)
+            {
+                // Moving the slider switches straight to the iso scheme and replaces any scheme
+                // chosen with the buttons.
+                iso_value_for_color = (byte)args.NewValue;
+                SetVolumeColorLookupTable(GARREREL_ByteBitmap.GreyValueLookUpTables.ColorTranslationTable.IsoThreshold(iso_value_for_color));
+            };
+
+            slider1.Height = 65;
+            slider1.ToolTip = "Visulaisation of ISO surface, value between 0 and 255";
+
+            RibbonButton btnIso = new RibbonButton();
+            btnIso.Width = width;
+            btnIso.Name = "Buttonbla";
+            btnIso.Label = "Dr.Sample-Farbscheme";
+            btnIso.ToolTip = "Shades of grey";
+            btnIso.SmallImageSource = new BitmapImage(_uirbla1);
+
+            btnIso.Click += BlackAndWhiteButton_Click;
+
+            RibbonButton btnIsoT = new RibbonButton();
+            btnIsoT.Width = width;
+            btnIsoT.Name = "Buttonbla1";
+            btnIsoT.Label = "Iso-Schema";
+            btnIsoT.ToolTip = "Visulaisation of ISO surface";
+            btnIsoT.SmallImageSource = new BitmapImage(_uirbla1);
+
+            btnIsoT.Click += ColoredIsoThresholdButton_Click;
+
+            RibbonButton btnIsoT2 = new RibbonButton();
+            btnIsoT2.Width = width;
+            btnIsoT2.Name = "Buttonbla3";
+            btnIsoT2.Label = "Knochen-Schema";
+            btnIsoT2.ToolTip = "Incredible knochen";
+            btnIsoT2.SmallImageSource = new BitmapImage(_uirbla1);
+
+            btnIsoT2.Click += btnIsoT2_Click;
+
+
+            RibbonButton btnScreenshotx = new RibbonButton();
+            btnScreenshotx.Width = width;
+            btnScreenshotx.Name = "Button1234";
+            btnScreenshotx.Label = "Exit Dicom viewer";
+            btnScreenshotx.LargeImageSource = new BitmapImage(_uir3);
+            // This only shows a message. It neither saves nor closes anything.
+            btnScreenshotx.Click += BtnSaveGARREREL_dicomVolume2_OnClick;
+
+            RibbonButton btnSaveGARREREL_dicomVolume = new RibbonButton();
+            btnSaveGARREREL_dicomVolume.Width = width;
+            btnSaveGARREREL_dicomVolume.Name = "Button123";
+            btnSaveGARREREL_dicomVolume.Label = "Save as garrerel-Dicom volume";
+            btnSaveGARREREL_dicomVolume.ToolTip = "Save model as garrerel-Dicom data";
+            btnSaveGARREREL_dicomVolume.LargeImageSource = new BitmapImage(_uir4);
+            // This exports a marching-cubes surface at the current slider threshold, not the
+            // volume.
+            btnSaveGARREREL_dicomVolume.Click += (sender, args) => { SaveRenderDataToGarrerelDicom(); };
+
+            RibbonButton btnreload_dicom_data = new RibbonButton();
+            btnreload_dicom_data.Width = width;
+            btnreload_dicom_data.Name = "But1";
+            btnreload_dicom_data.Label = "Reload from dicom cash";
+            btnreload_dicom_data.ToolTip = "Can be edidet later";
+            btnreload_dicom_data.LargeImageSource = new BitmapImage(_reload_data);
+
+            // Despite its label, this button writes the XML metadata and PNG slices of the bound
+            // volume.
+            btnreload_dicom_data.Click += (sender, args) =>
+            {
+                ByteDicomList dicomlist;
+                if (RenderSourceDataManager.GetDicom(_volumeBindingIndex, out dicomlist) && dicomlist != null)
+                    if (dicomlist.Count != 0)
+
+                        SaveData2(dicomlist);
+            };
+
+            RibbonButton btnscr = new RibbonButton();
+            btnscr.Width = width;
+            btnscr.Name = "But1x";
+            btnscr.Label = "Save as garrerel-Dicom";
+            btnscr.ToolTip = "Can be edidet later";
+            btnscr.LargeImageSource = new BitmapImage(_uir5);
+
+            // This button writes the bound list as a .garrerel file.
+            btnscr.Click += (sender, args) =>
+            {
+                ByteDicomList dicomlist;
+                if (RenderSourceDataManager.GetDicom(_volumeBindingIndex, out dicomlist))
+                    if (dicomlist != null)
+                        if (dicomlist.Count != 0)
+
+                            SaveData1(dicomlist);
+            };
+
+            RibbonButton btnIsoFlaecheSaving = new RibbonButton();
+            btnIsoFlaecheSaving.Width = width;
+            btnIsoFlaecheSaving.Name = "But1Save";
+            btnIsoFlaecheSaving.Label = "Save as Bitmap";
+            btnIsoFlaecheSaving.ToolTip = "One Bitmap for Slicer";
+            btnIsoFlaecheSaving.LargeImageSource = new BitmapImage(_uir6);
+            // The screenshot is saved as PNG.
+            btnIsoFlaecheSaving.Click += (sender, args) => SaveScreenshot();
+            // The order of the Add calls sets the order of the controls in the ribbon group. The
+            // returned indexes are not used.
+            int _ = groupViewer.Items.Add(new Image { Source = new System.Windows.Media.Imaging.BitmapImage(_uir), Margin = new Thickness(0, 10, 10, 7), Width = 150 });
+            var _4 = groupViewer.Items.Add(btnScreenshot);
+
+            var _5 = groupViewer.Items.Add(b);
+
+            var _7 = groupViewer.Items.Add(btnreload_dicom_data);
+            var _8 = groupViewer.Items.Add(btnscr);
+            groupViewer.Items.Add(btnSaveGARREREL_dicomVolume);
+            var _14 = groupViewer.Items.Add(slider1);
+            var _6 = groupViewer.Items.Add(btnIsoT2);
+            var _9 = groupViewer.Items.Add(btnIso);
+            var _10 = groupViewer.Items.Add(btnIsoT);
+
+            var _13 = groupViewer.Items.Add(btnIsoFlaecheSaving);
+
+            var brush = new SolidColorBrush();
+            brush.Color = System.Windows.Media.Color.FromArgb(255, 11, 42, 81);
+            var _17 = new RibbonTwoLineText { TextAlignment = System.Windows.TextAlignment.Center, Foreground = brush, Text = "© Sample Medical Imaging, 2016", Margin = new Thickness(70, 0, 40, 0) };
+
+            groupViewer.Items.Add(_17);
+            tab.Items.Add(groupViewer);
+
+            return tab;
+        }
+
+        private void LoadSceneObject(string sceneObjectFileName)
+        {
+            SaveSceneObject sceneSave = null;
+            var worker = GarrerelBackgroundWorker.GenerateWorker(delegate(object sender2, DoWorkEventArgs args)
+            {
+                sceneSave = SaveSceneObject.Load(sceneObjectFileName);
+            }, delegate(object sender2, RunWorkerCompletedEventArgs args)
+            {
+                // A load that returns null leaves the current scene unchanged.
+                if (sceneSave != null)
+                {
+                    SaveSceneObject.InitSaveSceneObject(sceneSave, _viewerManager, RenderSourceDataManager);
+                }
+            }, delegate(object sender2, RunWorkerCompletedEventArgs e2)
+            {
+                // This delegate clears the loaded object.
+                sceneSave = null;
+            }, "Loadscene: ", isProgressModel: false);
+            worker.RunWorkerAsync();
+        }
+
+        private void SetVolumeColorLookupTable(ColorTranslationTable colorTranslationTable)
+        {
+            _viewerManager.VolumeDataRenderingSetting.SetDicomColorTranslationTable(colorTranslationTable);
+        }
+
+        private void BtnSaveGARREREL_dicomVolume2_OnClick(object sender, RoutedEventArgs routedEventArgs)
+        {
+            var result = System.Windows.MessageBox.Show("Bitte _Sie den 3D-Viewer ersttmal schnell, die Daten werden fr Sie 8Bit-.garrerel referenziert und im Tmp-Ordner gespeichert, so dass Sie spter geladen werden knnen");
+        }
+
+        private void BlackAndWhiteButton_Click(object sender, RoutedEventArgs e)
+        {
+            SetVolumeColorLookupTable(ColorTranslationTable.DefaultDark());
+        }
+
+        private void ColoredIsoThresholdButton_Click(object sender, RoutedEventArgs e)
+        {
+            SetVolumeColorLookupTable(ColorTranslationTable.IsoThreshold(iso_value_for_color));
+        }
+
+        private void btnIsoT2_Click(object sender, RoutedEventArgs e)
+        {
+            SetVolumeColorLookupTable(ColorTranslationTable.MedicalBones());
+        }
+
+        private void LoadDicomDataCliclked(object sender, RoutedEventArgs routedEventArgs)
+        {
+            LoadDicomData1();
+
+        }
+
+        private void LoadDicomData1()
+        {
+            DicomLoadControlWindow dicomLoaddataControlWindow = new DicomLoadControlWindow();
+            dicomLoaddataControlWindow.Width = 1024;
+            dicomLoaddataControlWindow.Height = 720;
+            ByteDicomList byteDicomList = null;
+            if (dicomLoaddataControlWindow.ShowDialog() == true)
+            {
+                byteDicomList = dicomLoaddataControlWindow.Result;
+            }
+            // Cancelling the load dialog, or getting a null result from it, ends the load with no
+            // change to the scene.
+            if (byteDicomList == null)
+            {
+                return;
+            }
+
+
+            if (autoSubSampling_Dicom)
+            {
+                // Stacks larger than 512 x 512 in plane or with more than 200 slices are rejected
+                // and nothing is loaded. No subsampling takes place here.
+                if (byteDicomList.Pixels1 > maxSizeOfSides || byteDicomList.Pixels2 > maxSizeOfSides || byteDicomList.Pixels3 > MaxDimZ)
+                {
+                    var result = System.Windows.MessageBox.Show("Anzahl der Pixel > " + maxSizeOfSides + " x "+ maxSizeOfSides +" x " + MaxDimZ + " ", "Information", MessageBoxButton.OK);
+                    return;
+                }
+            }
+
+            // With the field at its initial true, the origin is always reset and the question
+            // below is never asked.
+            if (SetVoxelTo0SliceHeigthSlice0)
+            {
+                byteDicomList.SetOriginToZero();
+            }
+            else
+            {
+                var result = MessageBox.Show("Originpoint wird nach 0,0,0 gesetzt, wenn Lastenheft nicht eingehalten wird, knnen die Bilder bei der zentralen Positionsvermitteln durch Gamma-Verlust ungenau zu sehen sein!", "Origin", MessageBoxButton.YesNo);
+                if (result == MessageBoxResult.Yes)
+                {
+                    byteDicomList.SetOriginToZero();
+                }
+            }
+
+            // The orientation dialog is offered only when this flag is set. Cancelling the dialog
+            // keeps the list as loaded.
+            if (_debug_save_dicom_display_data)
+            {
+                var result1 = System.Windows.MessageBox.Show("Would you like to transform your medical data to match them to the resolution parameters?", "Auto correction Windows", System.Windows.MessageBoxButton.YesNo);
+                if (result1 == MessageBoxResult.Yes)
+                {
+
+                    DicomOrientationControlWindow dicomOrientationControlWindow =
+                        new DicomOrientationControlWindow(byteDicomList);
+
+
+
+                    if (dicomOrientationControlWindow.ShowDialog() == true)
+                    {
+                        byteDicomList = dicomOrientationControlWindow.Result;
+                    }
+                }
+            }
+            CheckDicomList(byteDicomList);
+        }
+
+        private void CheckDicomList(ByteDicomList dicomList)
+        {
+            // A null or empty list is ignored without any message.
+            if (dicomList == null || dicomList.Count <= 0)
+            {
+                return;
+            }
+
+            // Only the in-plane sizes are padded up to a multiple of 16; the slice count is kept.
+            // For example, 500 x 330 x 120 becomes 512 x 336 x 120, while 512 x 512 goes straight
+            // to AddDicom.
+            if (dicomList.Pixels1 % 16 != 0 || dicomList.Pixels2 % 16 != 0)
+            {
+                var worker = GarrerelBackgroundWorker.GenerateWorker(delegate(object sender, DoWorkEventArgs args)
+                {
+                    var dicomList1 = args.Argument as ByteDicomList;
+                    int i = dicomList1.Pixels1;
+                    // This rounds up to the next multiple of 16 and leaves values that already are
+                    // multiples unchanged, so 0 stays 0 and 496 stays 496.
+                    while (i % 16 != 0)
+                    {
+                        i++;
+                    }
+                    int j = dicomList1.Pixels2;
+                    while (j % 16 != 0)
+                    {
+                        j++;
+                    }
+                    var ddL = dicomList1.CreateSubSamplingDicomList(i, j, dicomList1.Count);
+                    args.Result = ddL;
+
+                }, delegate(object sender, RunWorkerCompletedEventArgs args)
+                {
+                    var dicomListx = args.Result as ByteDicomList;
+                    Trace.WriteLine("new dimensions" + dicomListx.Pixels1 + "x" + dicomListx.Pixels2);
+
+                    // Existing volumes are cleared only once the padded list is ready, so the old
+                    // volume stays on screen while the resampling runs.
+                    DeleteLastDicomData();
+                    AddDicom(dicomListx);
+                }, delegate(object sender, RunWorkerCompletedEventArgs e2)
+                {
+                }, "Edditing.....", isProgressModel: false);
+                // The list is passed as the worker argument so that the work delegate reads it
+                // from args.Argument rather than from the captured parameter.
+                worker.RunWorkerAsync((object)dicomList);
+
+            }
+            else
+            {
+                DeleteLastDicomData();
+                AddDicom(dicomList);
+            }
+        }
+
+        private void AddDicom(ByteDicomList dicomList)
+        {
+            // The gradient map is built on a worker only when it is missing. Lists that already
+            // carry one are added at once.
+            if (dicomList.GradiantMap == null)
+            {
+                var worker = GarrerelBackgroundWorker.GenerateWorker(delegate(object sender, DoWorkEventArgs args)
+                {
+                    var dicomList1 = args.Argument as ByteDicomList;
+                    if (dicomList1 == null)
+                    {
+                        return;
+                    }
+                    // This is checked again because the argument is read back from the worker.
+                    if (dicomList1.GradiantMap == null)
+                    {
+                        dicomList1.CreateGradientMapParallel();
+                    }
+                    args.Result = dicomList1;
+                }, delegate(object sender, RunWorkerCompletedEventArgs args)
+                {
+                    var dicomList1 = args.Result as ByteDicomList;
+                    if (dicomList1 == null)
+                    {
+                        return;
+                    }
+                    AddDicomDirect(dicomList1);
+                }, delegate(object sender, RunWorkerCompletedEventArgs e2)
+                {
+                }, "Loading: ", isProgressModel: false);
+                worker.RunWorkerAsync(dicomList);
+            }
+            else
+            {
+                AddDicomDirect(dicomList);
+            }
+        }
+
+
+        private void AddDicomDirect(ByteDicomList dicomList)
+        {
+            try
+            {
+                // _volumeBindingIndex ties the rendered volume to the source list. The reload and
+                // save buttons use it to fetch the list back through GetDicom.
+                _volumeBindingIndex = _viewerManager.VolumeDataRenderingSetting.AddVolumeData(dicomList.GetDicomImages8Bit(), dicomList.GradiantMap, dicomList.TransMatrixPicToSpace);
+                // If AddVolumeData succeeded but a later step throws, the index stays set while
+                // the source list may not be registered.
+                RenderSourceDataManager.AddDicom(dicomList, _volumeBindingIndex);
+
+
+                _viewerManager.RenderDataVisualisationSettings.TargetTurningToFocusFitToZoom(_volumeBindingIndex);
+            }
+            catch (Exception exception)
+            {
+                MessageBoxResult result = System.Windows.MessageBox.Show(exception.Message);
+            }
+        }
+
+        private void DeleteLastDicomData()
+        {
+            // This removes every registered dicom, not just the latest one, so only one volume is
+            // shown at a time.
+            int[] ids = RenderSourceDataManager.GetDicomIds();
+            RenderSourceDataManager.RemoveDicom(ids);
+            _viewerManager.VolumeDataRenderingSetting.Remove();
+            // -1 marks that no volume is bound.
+            _volumeBindingIndex = -1;
+        }
+
+        private void SaveScreenshot()
+        {
+            var x = new SaveFileDialog();
+            x.Filter = "*.png Format-Files|*.png";
+            if (x.ShowDialog() == true)
+            {
+                String filename = x.FileName;
+                System.Drawing.Bitmap lastImage = _panel.GetScreenshot();
+                lastImage.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
+            }
+        }
+
+        private void SaveData2(ByteDicomList dicomlist)
+        {
+            SaveFileDialog x = new SaveFileDialog();
+            x.Filter = "*.xml Format-Files|*.xml";
+            if (x.ShowDialog() == true)
+            {
+                var images = dicomlist.GetDicomImages8Bit();
+                String projectFile = x.FileName;
+
+                float Distance_X = dicomlist.PixelDistance1;
+                int Pixels_X = dicomlist.Pixels1;
+
+                float Distance_Y = dicomlist.PixelDistance2;
+                int Pixels_Y = dicomlist.Pixels2;
+
+                float Distance_Z = dicomlist.PixelDistance3;
+                int Pixels_Z = dicomlist.Pixels3;
+
+                XmlTextWriter write2 = new XmlTextWriter(projectFile, System.Text.Encoding.UTF8);
+                write2.Formatting = Formatting.Indented;
+                write2.WriteStartDocument(false);
+
+                write2.WriteComment("Physical dimension of the voxel, that is used for volume rendering, " +
+                                    "because the original dicom data was relinked and edited, " +
+                                    "so that text-file especially edited for best performance, if you edit this text-file, " +
+                                    "than you have to be sure that the voxels size matches the image count and image ection-size");
+
+                write2.WriteComment("X is the number of voxels on x-axes");
+                write2.WriteComment("Y is the number of voxels on y-axes is usally the layer that is left out at the garrerel-dicom,");
+                write2.WriteComment("Z is the number of voxels on z-axes. Z is normaly the dicom-Dimension.");
+
+                write2.WriteStartElement("Garrerel_DicomDisplayData");
+
+                write2.WriteComment("Number of voxels on x-axes voxels");
+
+                write2.WriteStartElement("Pixels_X");
+                write2.WriteString(Pixels_X.ToString());
+                write2.WriteEndElement();
+
+                write2.WriteStartElement("Pixels_Y");
+                write2.WriteString(Pixels_Y.ToString());
+                write2.WriteEndElement();
+
+                write2.WriteStartElement("Pixels_Z");
+                write2.WriteString(Pixels_Z.ToString());
+                write2.WriteEndElement();
+                write2.WriteStartElement("Distance_X");
+                // The "r" format with the invariant culture writes floats that read back to the
+                // same value, with a '.' separator on any system locale.
+                write2.WriteString(Distance_X.ToString("r", CultureInfo.InvariantCulture));
+                write2.WriteEndElement();
+                write2.WriteStartElement("Distance_Y");
+                write2.WriteString(Distance_Y.ToString("r", CultureInfo.InvariantCulture));
+                write2.WriteEndElement();
+                write2.WriteStartElement("Distance_Z");
+                write2.WriteString(Distance_Z.ToString("r", CultureInfo.InvariantCulture));
+                write2.WriteEndElement();
+
+                write2.WriteEndElement();
+
+                write2.Flush();
+                write2.Close();
+
+                // One PNG is written per slice, after the XML file has been closed.
+                for (int i = 0; i < images.Length; i++)
+                {
+                    // The slice file names come from the XML path. For example, "scan.xml" gives
+                    // "scan0000.png", "scan0001.png" and so on. The format pads to at least four
+                    // digits, so slice 10000 gives "scan10000.png".
+                    String filename = x.FileName.Replace(".xml", i.ToString("0000") + ".png");
+
+                    images[i].Bitmap.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
+                }
+            }
+        }
+
+        private void SaveData1(ByteDicomList dicomlist)
+        {
+            SaveFileDialog x = new SaveFileDialog();
+            x.Filter = "*.garrerel Format-Files|*.garrerel";
+            if (x.ShowDialog() == true)
+            {
+                string s = default(string);
+                // The detail string returned by SaveDicom is not included in the failure message.
+                if (DicomWriter.SaveDicom(x.FileName, dicomlist, out s))
+
+
+                    MessageBox.Show("Save successful",
+                        "Information", MessageBoxButton.OK, MessageBoxImage.Information);
+
+                else
+                {
+                    var result2 = System.Windows.MessageBox.Show("Save dicom failed", "Exclamation", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+
+                }
+            }
+
+        }
+
+        private void SaveRenderDataToGarrerelDicom()
+        {
+            byte bvalue = iso_value_for_color;
+            ByteDicomList dicomlist;
+            // When no list is bound to the current index, nothing happens and no dialog opens.
+            if (RenderSourceDataManager.GetDicom(_volumeBindingIndex, out dicomlist))
+                SaveRenderDataToGarrerelDicom(bvalue, dicomlist);
+        }
+
+        private void SaveRenderDataToGarrerelDicom(byte threshold, ByteDicomList dicomList)
+        {
+            var x = new SaveFileDialog();
+            x.Filter = "*.garrerel Format-Files|*.garrerel";
+            if (x.ShowDialog() == true)
+            {
+                _backgroundWorker.Title = "Creation of editet dicom: " + threshold + "/" + 255;
+                // This worker is created once in the constructor and reused for every mesh export.
+                _backgroundWorker.RunWorkerAsync(new object[] { dicomList, threshold, x.FileName });
+            }
+        }
+
+        private void _backgroundWorker_RunWorkerCompleted_1(object sender, RunWorkerCompletedEventArgs e)
+        {
+
+        }
+
+        private void _backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+
+        }
+
+        private void _backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            // The argument layout must match what SaveRenderDataToGarrerelDicom passes: the list
+            // first, then the threshold boxed as a byte, then the path. Unboxing with (byte) fails
+            // if element 1 is any other numeric type.
+            object[] arguments = e.Argument as object[];
+            ByteDicomList dicomList = arguments[0] as ByteDicomList;
+            byte threshold = (byte)arguments[1];
+            string path = arguments[2] as string;
+            GARREREL_DicomImport.GARREREL_MarchingCubes.MarchingCubes<GarrerelTriangle> marchingCubes = new GARREREL_DicomImport.GARREREL_MarchingCubes.MarchingCubes<GarrerelTriangle>();
+            // The 0 to 255 threshold is multiplied by ByteDicom._cc8to12 and cast to ushort before
+            // meshing. The cast keeps only the low 16 bits of the product.
+            var list = marchingCubes.GenerateMesh(ref dicomList, (ushort)(ByteDicom._cc8to12 * threshold));
+            // The mesh is written in OFF format to the chosen path, whatever extension that path
+            // has.
+            GarrerelIoTrianglesFunctionsX<GarrerelTriangle>.Create().SaveTriangles(list, TriangleFileExtensions.off, new FileInfo(path));
+        }
+    }
+}
