@@ -19,13 +19,14 @@ using System.ComponentModel;
 using GARREREL_DicomImport.GARREREL_MarchingCubes;
 using System.Diagnostics;
 using System.IO;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using GARREREL_ByteBitmap.GreyValueLookUpTables;
 using GARREREL_BackgroundWorkerGui;
 using GARREREL_Geometrie_IOFunctions;
 using GARREREL_Geometrie_IOFunctions.Triangles;
 using System.Xml;
 using System.Globalization;
+using TorroLor.WindowGuis;
 namespace TorroLor.Tabs
 {
     public class ViewerDemoTab : AbstractTabAddOn
