@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -33,6 +34,7 @@ namespace TorroLor.Tests
             Assert.Equal(new Vector3(-10, -20, 2), list.Origin);
             Assert.Equal(new byte[] { 1, 1, 1, 1, 1, 100 }, list[0].Pixels);
             Assert.Equal(new byte[] { 0, 10, 255, 1, 2, 3 }, list[1].Pixels);
+            Assert.Equal(Color.FromArgb(255, 10, 10, 10), list[1].Bitmap.GetPixel(1, 0));
 
             string text = Path.Combine(_folder, "notes.txt");
             File.WriteAllText(text, "not an image");

@@ -44,7 +44,7 @@ namespace DicomImportGUI
 
         private void Open()
         {
-            OpenFileDialog dialog = new OpenFileDialog { Multiselect = true, Filter = "DICOM files|*.dcm;*.*" };
+            OpenFileDialog dialog = new OpenFileDialog { Multiselect = true, Filter = "DICOM files|*.dcm|All files|*.*" };
             if (dialog.ShowDialog() != true)
             {
                 return;
