@@ -25,6 +25,7 @@ namespace GARREREL_DicomImport.GARREREL_MarchingCubes
                 {
                     for (int x = 0; x + 1 < dicomList.Pixels1; x++)
                     {
+                        // A cube with all eight corners on one side holds no surface.
                         if (CornersInside(dicomList, x, y, z, threshold) % 8 == 0)
                         {
                             continue;
