@@ -62,16 +62,19 @@ namespace GARREREL_DicomImport.GARREREL_MarchingCubes
             if (inside.Count == 2)
             {
                 // The crossing is a quad, cut into two triangles.
-                points.AddRange(new[] { Cross(dicomList, inside[0], outside[0], threshold, distances), Cross(dicomList, inside[0], outside[1], threshold, distances),
-                    Cross(dicomList, inside[1], outside[1], threshold, distances), Cross(dicomList, inside[0], outside[0], threshold, distances),
-                    Cross(dicomList, inside[1], outside[1], threshold, distances), Cross(dicomList, inside[1], outside[0], threshold, distances) });
+                Vector3[] quad = { Cross(dicomList, inside[0], outside[0], threshold, distances), Cross(dicomList, inside[0], outside[1], threshold, distances),
+                    Cross(dicomList, inside[1], outside[1], threshold, distances), Cross(dicomList, inside[1], outside[0], threshold, distances) };
+                points.AddRange(new[] { quad[0], quad[1], quad[2], quad[0], quad[2], quad[3] });
             }
             else
             {
-                List<int[]> single = inside.Count == 1 ? inside : outside, others = inside.Count == 1 ? outside : inside;
-                foreach (int[] other in others)
+                // One corner lies apart from the other three: one triangle on the edges from it.
+                foreach (int[] insideCorner in inside)
                 {
-                    points.Add(inside.Count == 1 ? Cross(dicomList, single[0], other, threshold, distances) : Cross(dicomList, other, single[0], threshold, distances));
+                    foreach (int[] outsideCorner in outside)
+                    {
+                        points.Add(Cross(dicomList, insideCorner, outsideCorner, threshold, distances));
+                    }
                 }
             }
             Vector3 outward = Centre(outside, distances) - Centre(inside, distances);
