@@ -135,8 +135,8 @@ namespace TorroLor.Tabs
 
 
                 // The drop also checks for a single file, since Drop can fire without DragEnter
-                // having rejected anything.
-                if (allfiles.Length == 1)
+                // having rejected anything. Data that is not a file list, such as text, gives null.
+                if (allfiles != null && allfiles.Length == 1)
                 {
                     // The extension comparison is case-sensitive, so ".GARREREL" or ".Ktcax" files
                     // are ignored without any message.
@@ -564,8 +564,8 @@ namespace TorroLor.Tabs
             if (x.ShowDialog() == true)
             {
                 String filename = x.FileName;
-                System.Drawing.Bitmap lastImage = _panel.GetScreenshot();
-                lastImage.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
+                using (System.Drawing.Bitmap lastImage = _panel.GetScreenshot())
+                    lastImage.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
             }
         }
 
@@ -638,7 +638,7 @@ namespace TorroLor.Tabs
                     // The slice file names come from the XML path. For example, "scan.xml" gives
                     // "scan0000.png", "scan0001.png" and so on. The format pads to at least four
                     // digits, so slice 10000 gives "scan10000.png".
-                    String filename = x.FileName.Replace(".xml", i.ToString("0000") + ".png");
+                    String filename = Path.ChangeExtension(x.FileName, null) + i.ToString("0000") + ".png";
 
                     images[i].Bitmap.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
                 }
@@ -680,7 +680,7 @@ namespace TorroLor.Tabs
         private void SaveRenderDataToGarrerelDicom(byte threshold, ByteDicomList dicomList)
         {
             var x = new SaveFileDialog();
-            x.Filter = "*.garrerel Format-Files|*.garrerel";
+            x.Filter = "*.off Format-Files|*.off";
             if (x.ShowDialog() == true)
             {
                 _backgroundWorker.Title = "Creation of editet dicom: " + threshold + "/" + 255;
@@ -712,8 +712,7 @@ namespace TorroLor.Tabs
             // The 0 to 255 threshold is multiplied by ByteDicom._cc8to12 and cast to ushort before
             // meshing. The cast keeps only the low 16 bits of the product.
             var list = marchingCubes.GenerateMesh(ref dicomList, (ushort)(ByteDicom._cc8to12 * threshold));
-            // The mesh is written in OFF format to the chosen path, whatever extension that path
-            // has.
+            // The mesh is written in OFF format to the chosen .off path.
             GarrerelIoTrianglesFunctionsX<GarrerelTriangle>.Create().SaveTriangles(list, TriangleFileExtensions.off, new FileInfo(path));
         }
     }
