@@ -712,7 +712,7 @@ namespace TorroLor.Tabs
             // The 0 to 255 threshold is multiplied by ByteDicom._cc8to12 and cast to ushort before
             // meshing. The cast keeps only the low 16 bits of the product.
             var list = marchingCubes.GenerateMesh(ref dicomList, (ushort)(ByteDicom._cc8to12 * threshold));
-            // The mesh is written in OFF format to the chosen .off path.
+            // The mesh is written in OFF format to the chosen path; the save dialog offers .off.
             GarrerelIoTrianglesFunctionsX<GarrerelTriangle>.Create().SaveTriangles(list, TriangleFileExtensions.off, new FileInfo(path));
         }
     }
