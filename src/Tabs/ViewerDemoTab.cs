@@ -75,7 +75,7 @@ namespace TorroLor.Tabs
 
             // The bone scheme is the starting colour table, the same one the "Knochen-Schema"
             // button sets.
-            SetVolumeColorLookupTable(GARREREL_ByteBitmap.GreyValueLookUpTables.ColorTranslationTable.MedicalBones());
+            SetVolumeColorLookupTable(ColorTranslationTable.MedicalBones());
 
             panel.HideCS();
         }
@@ -105,7 +105,7 @@ namespace TorroLor.Tabs
             b.Width = 185;
             b.Height = 60;
             b.ToolTip = "Drag Garrerel Dicom File In";
-            b.BorderBrush = new SolidColorBrush(System.Windows.Media.Colors.DarkGray);
+            b.BorderBrush = new SolidColorBrush(Colors.DarkGray);
             b.Background = new SolidColorBrush(Colors.Transparent);
             b.BorderThickness = new Thickness(1);
             Label lblVon = new Label();
@@ -115,7 +115,7 @@ namespace TorroLor.Tabs
             lblVon.HorizontalAlignment = HorizontalAlignment.Center;
             b.Child = lblVon;
             b.AllowDrop = true;
-            b.DragEnter += new System.Windows.DragEventHandler(delegate(object sender, System.Windows.DragEventArgs e)
+            b.DragEnter += new DragEventHandler(delegate(object sender, DragEventArgs e)
             {
                 // DragEnter only refuses drops of several files. The extension is not checked
                 // until Drop.
@@ -129,7 +129,7 @@ namespace TorroLor.Tabs
                     }
                 }
             });
-            b.Drop += delegate(object sender, System.Windows.DragEventArgs e)
+            b.Drop += delegate(object sender, DragEventArgs e)
             {
                 String[] allfiles = (String[])e.Data.GetData(DataFormats.FileDrop);
 
@@ -150,7 +150,7 @@ namespace TorroLor.Tabs
                             // nothing.
                             if (!DicomReader.ReadGarrerelDicomListFile(allfiles[0], out byteDicomList, out info))
                             {
-                                var ret = MessageBox.Show("Reading garrerel dicom data failed: " + info);
+                                MessageBox.Show("Reading garrerel dicom data failed: " + info);
                             }
                         }, delegate(object sender2, RunWorkerCompletedEventArgs args)
                         {
@@ -173,7 +173,7 @@ namespace TorroLor.Tabs
             };
 
             Slider slider1 = new Slider();
-            slider1.Orientation = System.Windows.Controls.Orientation.Vertical;
+            slider1.Orientation = Orientation.Vertical;
             slider1.AutoToolTipPlacement = System.Windows.Controls.Primitives.AutoToolTipPlacement.TopLeft;
             slider1.AutoToolTipPrecision = 0;
             // Minimum 0 and maximum 255 keep the cast to byte in the change handler within range.
@@ -191,7 +191,7 @@ namespace TorroLor.Tabs
                 // Moving the slider switches straight to the iso scheme and replaces any scheme
                 // chosen with the buttons.
                 iso_value_for_color = (byte)args.NewValue;
-                SetVolumeColorLookupTable(GARREREL_ByteBitmap.GreyValueLookUpTables.ColorTranslationTable.IsoThreshold(iso_value_for_color));
+                SetVolumeColorLookupTable(ColorTranslationTable.IsoThreshold(iso_value_for_color));
             };
 
             slider1.Height = 65;
@@ -287,28 +287,25 @@ namespace TorroLor.Tabs
             btnIsoFlaecheSaving.LargeImageSource = new BitmapImage(_uir6);
             // The screenshot is saved as PNG.
             btnIsoFlaecheSaving.Click += (sender, args) => SaveScreenshot();
-            // The order of the Add calls sets the order of the controls in the ribbon group. The
-            // returned indexes are not used.
-            int _ = groupViewer.Items.Add(new Image { Source = new System.Windows.Media.Imaging.BitmapImage(_uir), Margin = new Thickness(0, 10, 10, 7), Width = 150 });
-            var _4 = groupViewer.Items.Add(btnScreenshot);
+            // The order of the Add calls sets the order of the controls in the ribbon group.
+            groupViewer.Items.Add(new Image { Source = new BitmapImage(_uir), Margin = new Thickness(0, 10, 10, 7), Width = 150 });
+            groupViewer.Items.Add(btnScreenshot);
 
-            var _5 = groupViewer.Items.Add(b);
+            groupViewer.Items.Add(b);
 
-            var _7 = groupViewer.Items.Add(btnreload_dicom_data);
-            var _8 = groupViewer.Items.Add(btnscr);
+            groupViewer.Items.Add(btnreload_dicom_data);
+            groupViewer.Items.Add(btnscr);
             groupViewer.Items.Add(btnSaveGARREREL_dicomVolume);
-            var _14 = groupViewer.Items.Add(slider1);
-            var _6 = groupViewer.Items.Add(btnIsoT2);
-            var _9 = groupViewer.Items.Add(btnIso);
-            var _10 = groupViewer.Items.Add(btnIsoT);
+            groupViewer.Items.Add(slider1);
+            groupViewer.Items.Add(btnIsoT2);
+            groupViewer.Items.Add(btnIso);
+            groupViewer.Items.Add(btnIsoT);
 
-            var _13 = groupViewer.Items.Add(btnIsoFlaecheSaving);
+            groupViewer.Items.Add(btnIsoFlaecheSaving);
 
             var brush = new SolidColorBrush();
-            brush.Color = System.Windows.Media.Color.FromArgb(255, 11, 42, 81);
-            var _17 = new RibbonTwoLineText { TextAlignment = System.Windows.TextAlignment.Center, Foreground = brush, Text = "© Sample Medical Imaging, 2016", Margin = new Thickness(70, 0, 40, 0) };
-
-            groupViewer.Items.Add(_17);
+            brush.Color = Color.FromArgb(255, 11, 42, 81);
+            groupViewer.Items.Add(new RibbonTwoLineText { TextAlignment = TextAlignment.Center, Foreground = brush, Text = "© Sample Medical Imaging, 2016", Margin = new Thickness(70, 0, 40, 0) });
             tab.Items.Add(groupViewer);
 
             return tab;
@@ -342,7 +339,7 @@ namespace TorroLor.Tabs
 
         private void BtnSaveGARREREL_dicomVolume2_OnClick(object sender, RoutedEventArgs routedEventArgs)
         {
-            var result = System.Windows.MessageBox.Show("Bitte _Sie den 3D-Viewer ersttmal schnell, die Daten werden fr Sie 8Bit-.garrerel referenziert und im Tmp-Ordner gespeichert, so dass Sie spter geladen werden knnen");
+            MessageBox.Show("Bitte _Sie den 3D-Viewer ersttmal schnell, die Daten werden fr Sie 8Bit-.garrerel referenziert und im Tmp-Ordner gespeichert, so dass Sie spter geladen werden knnen");
         }
 
         private void BlackAndWhiteButton_Click(object sender, RoutedEventArgs e)
@@ -390,7 +387,7 @@ namespace TorroLor.Tabs
                 // and nothing is loaded. No subsampling takes place here.
                 if (byteDicomList.Pixels1 > maxSizeOfSides || byteDicomList.Pixels2 > maxSizeOfSides || byteDicomList.Pixels3 > MaxDimZ)
                 {
-                    var result = System.Windows.MessageBox.Show("Anzahl der Pixel > " + maxSizeOfSides + " x "+ maxSizeOfSides +" x " + MaxDimZ + " ", "Information", MessageBoxButton.OK);
+                    MessageBox.Show("Anzahl der Pixel > " + maxSizeOfSides + " x "+ maxSizeOfSides +" x " + MaxDimZ + " ", "Information", MessageBoxButton.OK);
                     return;
                 }
             }
@@ -414,7 +411,7 @@ namespace TorroLor.Tabs
             // keeps the list as loaded.
             if (_debug_save_dicom_display_data)
             {
-                var result1 = System.Windows.MessageBox.Show("Would you like to transform your medical data to match them to the resolution parameters?", "Auto correction Windows", System.Windows.MessageBoxButton.YesNo);
+                var result1 = MessageBox.Show("Would you like to transform your medical data to match them to the resolution parameters?", "Auto correction Windows", MessageBoxButton.YesNo);
                 if (result1 == MessageBoxResult.Yes)
                 {
 
@@ -477,7 +474,7 @@ namespace TorroLor.Tabs
                 }, "Edditing.....", isProgressModel: false);
                 // The list is passed as the worker argument so that the work delegate reads it
                 // from args.Argument rather than from the captured parameter.
-                worker.RunWorkerAsync((object)dicomList);
+                worker.RunWorkerAsync(dicomList);
 
             }
             else
@@ -542,7 +539,7 @@ namespace TorroLor.Tabs
             }
             catch (Exception exception)
             {
-                MessageBoxResult result = System.Windows.MessageBox.Show(exception.Message);
+                MessageBox.Show(exception.Message);
             }
         }
 
@@ -651,9 +648,9 @@ namespace TorroLor.Tabs
             x.Filter = "*.garrerel Format-Files|*.garrerel";
             if (x.ShowDialog() == true)
             {
-                string s = default(string);
+                string info;
                 // The detail string returned by SaveDicom is not included in the failure message.
-                if (DicomWriter.SaveDicom(x.FileName, dicomlist, out s))
+                if (DicomWriter.SaveDicom(x.FileName, dicomlist, out info))
 
 
                     MessageBox.Show("Save successful",
@@ -661,7 +658,7 @@ namespace TorroLor.Tabs
 
                 else
                 {
-                    var result2 = System.Windows.MessageBox.Show("Save dicom failed", "Exclamation", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    MessageBox.Show("Save dicom failed", "Exclamation", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
                 }
             }
@@ -670,11 +667,10 @@ namespace TorroLor.Tabs
 
         private void SaveRenderDataToGarrerelDicom()
         {
-            byte bvalue = iso_value_for_color;
             ByteDicomList dicomlist;
             // When no list is bound to the current index, nothing happens and no dialog opens.
             if (RenderSourceDataManager.GetDicom(_volumeBindingIndex, out dicomlist))
-                SaveRenderDataToGarrerelDicom(bvalue, dicomlist);
+                SaveRenderDataToGarrerelDicom(iso_value_for_color, dicomlist);
         }
 
         private void SaveRenderDataToGarrerelDicom(byte threshold, ByteDicomList dicomList)
@@ -708,7 +704,7 @@ namespace TorroLor.Tabs
             ByteDicomList dicomList = arguments[0] as ByteDicomList;
             byte threshold = (byte)arguments[1];
             string path = arguments[2] as string;
-            GARREREL_DicomImport.GARREREL_MarchingCubes.MarchingCubes<GarrerelTriangle> marchingCubes = new GARREREL_DicomImport.GARREREL_MarchingCubes.MarchingCubes<GarrerelTriangle>();
+            MarchingCubes<GarrerelTriangle> marchingCubes = new MarchingCubes<GarrerelTriangle>();
             // The 0 to 255 threshold is multiplied by ByteDicom._cc8to12 and cast to ushort before
             // meshing. The cast keeps only the low 16 bits of the product.
             var list = marchingCubes.GenerateMesh(ref dicomList, (ushort)(ByteDicom._cc8to12 * threshold));
