@@ -35,24 +35,24 @@ namespace TorroLor.Tabs
         /// The resource URIs are built from the name of the assembly that calls this constructor,
         /// not necessarily the assembly that declares the class.
         /// </summary>
-        private readonly Uri _uir = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/BinaraImageIcon_garrerel.gif",
+        private readonly Uri _logoUri = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/BinaraImageIcon_garrerel.gif",
             UriKind.RelativeOrAbsolute);
 
-        private readonly Uri _uir2 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/loadImage.png",
+        private readonly Uri _loadImageUri = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/loadImage.png",
             UriKind.RelativeOrAbsolute);
 
-        private readonly Uri _uir3 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/savePolygonMesh.png",
+        private readonly Uri _savePolygonMeshUri = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/savePolygonMesh.png",
             UriKind.RelativeOrAbsolute);
 
-        private readonly Uri _uir4 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/saveImage.png",
+        private readonly Uri _saveImageUri = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/saveImage.png",
             UriKind.RelativeOrAbsolute);
 
-        private readonly Uri _uir5 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/save_to_disk.png",
+        private readonly Uri _saveToDiskUri = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/save_to_disk.png",
             UriKind.RelativeOrAbsolute);
 
-        private readonly Uri _uir6 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/Viewer_screenshot.png",
+        private readonly Uri _viewerScreenshotUri = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/Viewer_screenshot.png",
             UriKind.RelativeOrAbsolute);
-        private readonly Uri _uirbla1 = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/Color-Schema-Bones-Enhenced.png",
+        private readonly Uri _colorSchemaUri = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/Color-Schema-Bones-Enhenced.png",
           UriKind.RelativeOrAbsolute);
 
         private readonly Uri _reload_data = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/GUI-set_image_prozessing-icon.png",
@@ -98,7 +98,7 @@ namespace TorroLor.Tabs
             btnScreenshot.ToolTip = "Load Dicom Data";
             btnScreenshot.Name = "Button1";
             btnScreenshot.Label = "Load3D Data";
-            btnScreenshot.LargeImageSource = new BitmapImage(_uir2);
+            btnScreenshot.LargeImageSource = new BitmapImage(_loadImageUri);
             btnScreenshot.Click += LoadDicomDataCliclked;
 
             Border b = new Border();
@@ -202,7 +202,7 @@ namespace TorroLor.Tabs
             btnIso.Name = "Buttonbla";
             btnIso.Label = "Dr.Sample-Farbscheme";
             btnIso.ToolTip = "Shades of grey";
-            btnIso.SmallImageSource = new BitmapImage(_uirbla1);
+            btnIso.SmallImageSource = new BitmapImage(_colorSchemaUri);
 
             btnIso.Click += BlackAndWhiteButton_Click;
 
@@ -211,7 +211,7 @@ namespace TorroLor.Tabs
             btnIsoT.Name = "Buttonbla1";
             btnIsoT.Label = "Iso-Schema";
             btnIsoT.ToolTip = "Visulaisation of ISO surface";
-            btnIsoT.SmallImageSource = new BitmapImage(_uirbla1);
+            btnIsoT.SmallImageSource = new BitmapImage(_colorSchemaUri);
 
             btnIsoT.Click += ColoredIsoThresholdButton_Click;
 
@@ -220,7 +220,7 @@ namespace TorroLor.Tabs
             btnIsoT2.Name = "Buttonbla3";
             btnIsoT2.Label = "Knochen-Schema";
             btnIsoT2.ToolTip = "Incredible knochen";
-            btnIsoT2.SmallImageSource = new BitmapImage(_uirbla1);
+            btnIsoT2.SmallImageSource = new BitmapImage(_colorSchemaUri);
 
             btnIsoT2.Click += btnIsoT2_Click;
 
@@ -229,7 +229,7 @@ namespace TorroLor.Tabs
             btnScreenshotx.Width = width;
             btnScreenshotx.Name = "Button1234";
             btnScreenshotx.Label = "Exit Dicom viewer";
-            btnScreenshotx.LargeImageSource = new BitmapImage(_uir3);
+            btnScreenshotx.LargeImageSource = new BitmapImage(_savePolygonMeshUri);
             // This only shows a message. It neither saves nor closes anything.
             btnScreenshotx.Click += BtnSaveGARREREL_dicomVolume2_OnClick;
 
@@ -238,7 +238,7 @@ namespace TorroLor.Tabs
             btnSaveGARREREL_dicomVolume.Name = "Button123";
             btnSaveGARREREL_dicomVolume.Label = "Save as garrerel-Dicom volume";
             btnSaveGARREREL_dicomVolume.ToolTip = "Save model as garrerel-Dicom data";
-            btnSaveGARREREL_dicomVolume.LargeImageSource = new BitmapImage(_uir4);
+            btnSaveGARREREL_dicomVolume.LargeImageSource = new BitmapImage(_saveImageUri);
             // This exports a marching-cubes surface at the current slider threshold, not the
             // volume.
             btnSaveGARREREL_dicomVolume.Click += (sender, args) => { SaveRenderDataToGarrerelDicom(); };
@@ -266,7 +266,7 @@ namespace TorroLor.Tabs
             btnscr.Name = "But1x";
             btnscr.Label = "Save as garrerel-Dicom";
             btnscr.ToolTip = "Can be edidet later";
-            btnscr.LargeImageSource = new BitmapImage(_uir5);
+            btnscr.LargeImageSource = new BitmapImage(_saveToDiskUri);
 
             // This button writes the bound list as a .garrerel file.
             btnscr.Click += (sender, args) =>
@@ -284,11 +284,11 @@ namespace TorroLor.Tabs
             btnIsoFlaecheSaving.Name = "But1Save";
             btnIsoFlaecheSaving.Label = "Save as Bitmap";
             btnIsoFlaecheSaving.ToolTip = "One Bitmap for Slicer";
-            btnIsoFlaecheSaving.LargeImageSource = new BitmapImage(_uir6);
+            btnIsoFlaecheSaving.LargeImageSource = new BitmapImage(_viewerScreenshotUri);
             // The screenshot is saved as PNG.
             btnIsoFlaecheSaving.Click += (sender, args) => SaveScreenshot();
             // The order of the Add calls sets the order of the controls in the ribbon group.
-            groupViewer.Items.Add(new Image { Source = new BitmapImage(_uir), Margin = new Thickness(0, 10, 10, 7), Width = 150 });
+            groupViewer.Items.Add(new Image { Source = new BitmapImage(_logoUri), Margin = new Thickness(0, 10, 10, 7), Width = 150 });
             groupViewer.Items.Add(btnScreenshot);
 
             groupViewer.Items.Add(b);
