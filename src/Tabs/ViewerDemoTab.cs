@@ -93,29 +93,29 @@ namespace TorroLor.Tabs
             groupViewer.Header = "GARREREL_DR_Sample_Viewer " + Assembly.GetEntryAssembly().GetName().Version;
             groupViewer.ClipToBounds = false;
             int width = 75;
-            RibbonButton btnScreenshot = new RibbonButton();
-            btnScreenshot.Width = width;
-            btnScreenshot.ToolTip = "Load Dicom Data";
-            btnScreenshot.Name = "Button1";
-            btnScreenshot.Label = "Load3D Data";
-            btnScreenshot.LargeImageSource = new BitmapImage(_loadImageUri);
-            btnScreenshot.Click += LoadDicomDataCliclked;
+            RibbonButton btnLoadDicom = new RibbonButton();
+            btnLoadDicom.Width = width;
+            btnLoadDicom.ToolTip = "Load Dicom Data";
+            btnLoadDicom.Name = "Button1";
+            btnLoadDicom.Label = "Load3D Data";
+            btnLoadDicom.LargeImageSource = new BitmapImage(_loadImageUri);
+            btnLoadDicom.Click += LoadDicomDataClicked;
 
-            Border b = new Border();
-            b.Width = 185;
-            b.Height = 60;
-            b.ToolTip = "Drag Garrerel Dicom File In";
-            b.BorderBrush = new SolidColorBrush(Colors.DarkGray);
-            b.Background = new SolidColorBrush(Colors.Transparent);
-            b.BorderThickness = new Thickness(1);
-            Label lblVon = new Label();
-            lblVon.Content = "Drag in Garrerel dicom procesed data";
-            lblVon.FontStyle = FontStyles.Italic;
-            lblVon.VerticalAlignment = VerticalAlignment.Center;
-            lblVon.HorizontalAlignment = HorizontalAlignment.Center;
-            b.Child = lblVon;
-            b.AllowDrop = true;
-            b.DragEnter += new DragEventHandler(delegate(object sender, DragEventArgs e)
+            Border dropBorder = new Border();
+            dropBorder.Width = 185;
+            dropBorder.Height = 60;
+            dropBorder.ToolTip = "Drag Garrerel Dicom File In";
+            dropBorder.BorderBrush = new SolidColorBrush(Colors.DarkGray);
+            dropBorder.Background = new SolidColorBrush(Colors.Transparent);
+            dropBorder.BorderThickness = new Thickness(1);
+            Label lblDrop = new Label();
+            lblDrop.Content = "Drag in Garrerel dicom procesed data";
+            lblDrop.FontStyle = FontStyles.Italic;
+            lblDrop.VerticalAlignment = VerticalAlignment.Center;
+            lblDrop.HorizontalAlignment = HorizontalAlignment.Center;
+            dropBorder.Child = lblDrop;
+            dropBorder.AllowDrop = true;
+            dropBorder.DragEnter += new DragEventHandler(delegate(object sender, DragEventArgs e)
             {
                 // DragEnter only refuses drops of several files. The extension is not checked
                 // until Drop.
@@ -129,7 +129,7 @@ namespace TorroLor.Tabs
                     }
                 }
             });
-            b.Drop += delegate(object sender, DragEventArgs e)
+            dropBorder.Drop += delegate(object sender, DragEventArgs e)
             {
                 String[] allfiles = (String[])e.Data.GetData(DataFormats.FileDrop);
 
@@ -172,21 +172,21 @@ namespace TorroLor.Tabs
                 }
             };
 
-            Slider slider1 = new Slider();
-            slider1.Orientation = Orientation.Vertical;
-            slider1.AutoToolTipPlacement = System.Windows.Controls.Primitives.AutoToolTipPlacement.TopLeft;
-            slider1.AutoToolTipPrecision = 0;
+            Slider isoSlider = new Slider();
+            isoSlider.Orientation = Orientation.Vertical;
+            isoSlider.AutoToolTipPlacement = System.Windows.Controls.Primitives.AutoToolTipPlacement.TopLeft;
+            isoSlider.AutoToolTipPrecision = 0;
             // Minimum 0 and maximum 255 keep the cast to byte in the change handler within range.
-            slider1.Minimum = 0;
-            slider1.Maximum = 255;
+            isoSlider.Minimum = 0;
+            isoSlider.Maximum = 255;
             // The slider starts at the stored threshold, so the iso button and the mesh export use
             // the same value until the slider is moved.
-            slider1.Value = iso_value_for_color;
-            slider1.IsSnapToTickEnabled = true;
+            isoSlider.Value = iso_value_for_color;
+            isoSlider.IsSnapToTickEnabled = true;
             // Snapping to ticks moves the value in steps of 10.
-            slider1.TickFrequency = 10;
-            slider1.TickPlacement = System.Windows.Controls.Primitives.TickPlacement.None;
-            slider1.ValueChanged += delegate(object sender, RoutedPropertyChangedEventArgs<double> args)
+            isoSlider.TickFrequency = 10;
+            isoSlider.TickPlacement = System.Windows.Controls.Primitives.TickPlacement.None;
+            isoSlider.ValueChanged += delegate(object sender, RoutedPropertyChangedEventArgs<double> args)
             {
                 // Moving the slider switches straight to the iso scheme and replaces any scheme
                 // chosen with the buttons.
@@ -194,114 +194,114 @@ namespace TorroLor.Tabs
                 SetVolumeColorLookupTable(ColorTranslationTable.IsoThreshold(iso_value_for_color));
             };
 
-            slider1.Height = 65;
-            slider1.ToolTip = "Visulaisation of ISO surface, value between 0 and 255";
+            isoSlider.Height = 65;
+            isoSlider.ToolTip = "Visulaisation of ISO surface, value between 0 and 255";
 
-            RibbonButton btnIso = new RibbonButton();
-            btnIso.Width = width;
-            btnIso.Name = "Buttonbla";
-            btnIso.Label = "Dr.Sample-Farbscheme";
-            btnIso.ToolTip = "Shades of grey";
-            btnIso.SmallImageSource = new BitmapImage(_colorSchemaUri);
+            RibbonButton btnBlackAndWhite = new RibbonButton();
+            btnBlackAndWhite.Width = width;
+            btnBlackAndWhite.Name = "Buttonbla";
+            btnBlackAndWhite.Label = "Dr.Sample-Farbscheme";
+            btnBlackAndWhite.ToolTip = "Shades of grey";
+            btnBlackAndWhite.SmallImageSource = new BitmapImage(_colorSchemaUri);
 
-            btnIso.Click += BlackAndWhiteButton_Click;
+            btnBlackAndWhite.Click += BlackAndWhiteButton_Click;
 
-            RibbonButton btnIsoT = new RibbonButton();
-            btnIsoT.Width = width;
-            btnIsoT.Name = "Buttonbla1";
-            btnIsoT.Label = "Iso-Schema";
-            btnIsoT.ToolTip = "Visulaisation of ISO surface";
-            btnIsoT.SmallImageSource = new BitmapImage(_colorSchemaUri);
+            RibbonButton btnIsoThreshold = new RibbonButton();
+            btnIsoThreshold.Width = width;
+            btnIsoThreshold.Name = "Buttonbla1";
+            btnIsoThreshold.Label = "Iso-Schema";
+            btnIsoThreshold.ToolTip = "Visulaisation of ISO surface";
+            btnIsoThreshold.SmallImageSource = new BitmapImage(_colorSchemaUri);
 
-            btnIsoT.Click += ColoredIsoThresholdButton_Click;
+            btnIsoThreshold.Click += ColoredIsoThresholdButton_Click;
 
-            RibbonButton btnIsoT2 = new RibbonButton();
-            btnIsoT2.Width = width;
-            btnIsoT2.Name = "Buttonbla3";
-            btnIsoT2.Label = "Knochen-Schema";
-            btnIsoT2.ToolTip = "Incredible knochen";
-            btnIsoT2.SmallImageSource = new BitmapImage(_colorSchemaUri);
+            RibbonButton btnBones = new RibbonButton();
+            btnBones.Width = width;
+            btnBones.Name = "Buttonbla3";
+            btnBones.Label = "Knochen-Schema";
+            btnBones.ToolTip = "Incredible knochen";
+            btnBones.SmallImageSource = new BitmapImage(_colorSchemaUri);
 
-            btnIsoT2.Click += btnIsoT2_Click;
+            btnBones.Click += BonesButton_Click;
 
 
-            RibbonButton btnScreenshotx = new RibbonButton();
-            btnScreenshotx.Width = width;
-            btnScreenshotx.Name = "Button1234";
-            btnScreenshotx.Label = "Exit Dicom viewer";
-            btnScreenshotx.LargeImageSource = new BitmapImage(_savePolygonMeshUri);
+            RibbonButton btnExit = new RibbonButton();
+            btnExit.Width = width;
+            btnExit.Name = "Button1234";
+            btnExit.Label = "Exit Dicom viewer";
+            btnExit.LargeImageSource = new BitmapImage(_savePolygonMeshUri);
             // This only shows a message. It neither saves nor closes anything.
-            btnScreenshotx.Click += BtnSaveGARREREL_dicomVolume2_OnClick;
+            btnExit.Click += BtnExit_OnClick;
 
-            RibbonButton btnSaveGARREREL_dicomVolume = new RibbonButton();
-            btnSaveGARREREL_dicomVolume.Width = width;
-            btnSaveGARREREL_dicomVolume.Name = "Button123";
-            btnSaveGARREREL_dicomVolume.Label = "Save as garrerel-Dicom volume";
-            btnSaveGARREREL_dicomVolume.ToolTip = "Save model as garrerel-Dicom data";
-            btnSaveGARREREL_dicomVolume.LargeImageSource = new BitmapImage(_saveImageUri);
+            RibbonButton btnSaveIsoSurface = new RibbonButton();
+            btnSaveIsoSurface.Width = width;
+            btnSaveIsoSurface.Name = "Button123";
+            btnSaveIsoSurface.Label = "Save as garrerel-Dicom volume";
+            btnSaveIsoSurface.ToolTip = "Save model as garrerel-Dicom data";
+            btnSaveIsoSurface.LargeImageSource = new BitmapImage(_saveImageUri);
             // This exports a marching-cubes surface at the current slider threshold, not the
             // volume.
-            btnSaveGARREREL_dicomVolume.Click += (sender, args) => { SaveRenderDataToGarrerelDicom(); };
+            btnSaveIsoSurface.Click += (sender, args) => { SaveIsoSurfaceMesh(); };
 
-            RibbonButton btnreload_dicom_data = new RibbonButton();
-            btnreload_dicom_data.Width = width;
-            btnreload_dicom_data.Name = "But1";
-            btnreload_dicom_data.Label = "Reload from dicom cash";
-            btnreload_dicom_data.ToolTip = "Can be edidet later";
-            btnreload_dicom_data.LargeImageSource = new BitmapImage(_reload_data);
+            RibbonButton btnSaveDisplayData = new RibbonButton();
+            btnSaveDisplayData.Width = width;
+            btnSaveDisplayData.Name = "But1";
+            btnSaveDisplayData.Label = "Reload from dicom cash";
+            btnSaveDisplayData.ToolTip = "Can be edidet later";
+            btnSaveDisplayData.LargeImageSource = new BitmapImage(_reload_data);
 
             // Despite its label, this button writes the XML metadata and PNG slices of the bound
             // volume.
-            btnreload_dicom_data.Click += (sender, args) =>
+            btnSaveDisplayData.Click += (sender, args) =>
             {
                 ByteDicomList dicomlist;
                 if (RenderSourceDataManager.GetDicom(_volumeBindingIndex, out dicomlist) && dicomlist != null)
                     if (dicomlist.Count != 0)
 
-                        SaveData2(dicomlist);
+                        SaveDisplayData(dicomlist);
             };
 
-            RibbonButton btnscr = new RibbonButton();
-            btnscr.Width = width;
-            btnscr.Name = "But1x";
-            btnscr.Label = "Save as garrerel-Dicom";
-            btnscr.ToolTip = "Can be edidet later";
-            btnscr.LargeImageSource = new BitmapImage(_saveToDiskUri);
+            RibbonButton btnSaveGarrerel = new RibbonButton();
+            btnSaveGarrerel.Width = width;
+            btnSaveGarrerel.Name = "But1x";
+            btnSaveGarrerel.Label = "Save as garrerel-Dicom";
+            btnSaveGarrerel.ToolTip = "Can be edidet later";
+            btnSaveGarrerel.LargeImageSource = new BitmapImage(_saveToDiskUri);
 
             // This button writes the bound list as a .garrerel file.
-            btnscr.Click += (sender, args) =>
+            btnSaveGarrerel.Click += (sender, args) =>
             {
                 ByteDicomList dicomlist;
                 if (RenderSourceDataManager.GetDicom(_volumeBindingIndex, out dicomlist))
                     if (dicomlist != null)
                         if (dicomlist.Count != 0)
 
-                            SaveData1(dicomlist);
+                            SaveGarrerelFile(dicomlist);
             };
 
-            RibbonButton btnIsoFlaecheSaving = new RibbonButton();
-            btnIsoFlaecheSaving.Width = width;
-            btnIsoFlaecheSaving.Name = "But1Save";
-            btnIsoFlaecheSaving.Label = "Save as Bitmap";
-            btnIsoFlaecheSaving.ToolTip = "One Bitmap for Slicer";
-            btnIsoFlaecheSaving.LargeImageSource = new BitmapImage(_viewerScreenshotUri);
+            RibbonButton btnSaveScreenshot = new RibbonButton();
+            btnSaveScreenshot.Width = width;
+            btnSaveScreenshot.Name = "But1Save";
+            btnSaveScreenshot.Label = "Save as Bitmap";
+            btnSaveScreenshot.ToolTip = "One Bitmap for Slicer";
+            btnSaveScreenshot.LargeImageSource = new BitmapImage(_viewerScreenshotUri);
             // The screenshot is saved as PNG.
-            btnIsoFlaecheSaving.Click += (sender, args) => SaveScreenshot();
+            btnSaveScreenshot.Click += (sender, args) => SaveScreenshot();
             // The order of the Add calls sets the order of the controls in the ribbon group.
             groupViewer.Items.Add(new Image { Source = new BitmapImage(_logoUri), Margin = new Thickness(0, 10, 10, 7), Width = 150 });
-            groupViewer.Items.Add(btnScreenshot);
+            groupViewer.Items.Add(btnLoadDicom);
 
-            groupViewer.Items.Add(b);
+            groupViewer.Items.Add(dropBorder);
 
-            groupViewer.Items.Add(btnreload_dicom_data);
-            groupViewer.Items.Add(btnscr);
-            groupViewer.Items.Add(btnSaveGARREREL_dicomVolume);
-            groupViewer.Items.Add(slider1);
-            groupViewer.Items.Add(btnIsoT2);
-            groupViewer.Items.Add(btnIso);
-            groupViewer.Items.Add(btnIsoT);
+            groupViewer.Items.Add(btnSaveDisplayData);
+            groupViewer.Items.Add(btnSaveGarrerel);
+            groupViewer.Items.Add(btnSaveIsoSurface);
+            groupViewer.Items.Add(isoSlider);
+            groupViewer.Items.Add(btnBones);
+            groupViewer.Items.Add(btnBlackAndWhite);
+            groupViewer.Items.Add(btnIsoThreshold);
 
-            groupViewer.Items.Add(btnIsoFlaecheSaving);
+            groupViewer.Items.Add(btnSaveScreenshot);
 
             var brush = new SolidColorBrush();
             brush.Color = Color.FromArgb(255, 11, 42, 81);
@@ -337,7 +337,7 @@ namespace TorroLor.Tabs
             _viewerManager.VolumeDataRenderingSetting.SetDicomColorTranslationTable(colorTranslationTable);
         }
 
-        private void BtnSaveGARREREL_dicomVolume2_OnClick(object sender, RoutedEventArgs routedEventArgs)
+        private void BtnExit_OnClick(object sender, RoutedEventArgs routedEventArgs)
         {
             MessageBox.Show("Bitte _Sie den 3D-Viewer ersttmal schnell, die Daten werden fr Sie 8Bit-.garrerel referenziert und im Tmp-Ordner gespeichert, so dass Sie spter geladen werden knnen");
         }
@@ -352,18 +352,18 @@ namespace TorroLor.Tabs
             SetVolumeColorLookupTable(ColorTranslationTable.IsoThreshold(iso_value_for_color));
         }
 
-        private void btnIsoT2_Click(object sender, RoutedEventArgs e)
+        private void BonesButton_Click(object sender, RoutedEventArgs e)
         {
             SetVolumeColorLookupTable(ColorTranslationTable.MedicalBones());
         }
 
-        private void LoadDicomDataCliclked(object sender, RoutedEventArgs routedEventArgs)
+        private void LoadDicomDataClicked(object sender, RoutedEventArgs routedEventArgs)
         {
-            LoadDicomData1();
+            LoadDicomData();
 
         }
 
-        private void LoadDicomData1()
+        private void LoadDicomData()
         {
             DicomLoadControlWindow dicomLoaddataControlWindow = new DicomLoadControlWindow();
             dicomLoaddataControlWindow.Width = 1024;
@@ -566,7 +566,7 @@ namespace TorroLor.Tabs
             }
         }
 
-        private void SaveData2(ByteDicomList dicomlist)
+        private void SaveDisplayData(ByteDicomList dicomlist)
         {
             SaveFileDialog x = new SaveFileDialog();
             x.Filter = "*.xml Format-Files|*.xml";
@@ -642,7 +642,7 @@ namespace TorroLor.Tabs
             }
         }
 
-        private void SaveData1(ByteDicomList dicomlist)
+        private void SaveGarrerelFile(ByteDicomList dicomlist)
         {
             SaveFileDialog x = new SaveFileDialog();
             x.Filter = "*.garrerel Format-Files|*.garrerel";
@@ -665,15 +665,15 @@ namespace TorroLor.Tabs
 
         }
 
-        private void SaveRenderDataToGarrerelDicom()
+        private void SaveIsoSurfaceMesh()
         {
             ByteDicomList dicomlist;
             // When no list is bound to the current index, nothing happens and no dialog opens.
             if (RenderSourceDataManager.GetDicom(_volumeBindingIndex, out dicomlist))
-                SaveRenderDataToGarrerelDicom(iso_value_for_color, dicomlist);
+                SaveIsoSurfaceMesh(iso_value_for_color, dicomlist);
         }
 
-        private void SaveRenderDataToGarrerelDicom(byte threshold, ByteDicomList dicomList)
+        private void SaveIsoSurfaceMesh(byte threshold, ByteDicomList dicomList)
         {
             var x = new SaveFileDialog();
             x.Filter = "*.off Format-Files|*.off";
@@ -697,7 +697,7 @@ namespace TorroLor.Tabs
 
         private void _backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            // The argument layout must match what SaveRenderDataToGarrerelDicom passes: the list
+            // The argument layout must match what SaveIsoSurfaceMesh passes: the list
             // first, then the threshold boxed as a byte, then the path. Unboxing with (byte) fails
             // if element 1 is any other numeric type.
             object[] arguments = e.Argument as object[];
