@@ -60,14 +60,14 @@ namespace TorroLor.Tabs
         public bool UseMaxDicomSize = true;
 
 
-        private bool SetVoxelTo0SliceHeigthSlice0 = true;
+        private bool _setOriginToZero = true;
         private int _volumeBindingIndex = -1;
         private byte iso_value_for_color = 100;
-        private bool autoSubSampling_Dicom = true;
+        private bool _checkMaxDicomSize = true;
         private int maxSizeOfSides = 512;
         private int MaxDimZ = 200;
         private GarrerelBackgroundWorker _backgroundWorker;
-        private bool _debug_save_dicom_display_data = false;
+        private bool _offerOrientationDialog = false;
         public ViewerDemoTab(ViewerManager viewerManager, RenderPanelGui panel, RenderSourceDataManager renderSourceDataManager)
             : base(viewerManager, panel, renderSourceDataManager)
         {
@@ -121,9 +121,9 @@ namespace TorroLor.Tabs
                 // until Drop.
                 if (e.Data.GetDataPresent(DataFormats.FileDrop) == true)
                 {
-                    String[] strings = (String[])e.Data.GetData(DataFormats.FileDrop);
+                    String[] files = (String[])e.Data.GetData(DataFormats.FileDrop);
 
-                    if (strings.Length != 1)
+                    if (files.Length != 1)
                     {
                         e.Effects = DragDropEffects.None;
                     }
@@ -365,13 +365,13 @@ namespace TorroLor.Tabs
 
         private void LoadDicomData()
         {
-            DicomLoadControlWindow dicomLoaddataControlWindow = new DicomLoadControlWindow();
-            dicomLoaddataControlWindow.Width = 1024;
-            dicomLoaddataControlWindow.Height = 720;
+            DicomLoadControlWindow dicomLoadControlWindow = new DicomLoadControlWindow();
+            dicomLoadControlWindow.Width = 1024;
+            dicomLoadControlWindow.Height = 720;
             ByteDicomList byteDicomList = null;
-            if (dicomLoaddataControlWindow.ShowDialog() == true)
+            if (dicomLoadControlWindow.ShowDialog() == true)
             {
-                byteDicomList = dicomLoaddataControlWindow.Result;
+                byteDicomList = dicomLoadControlWindow.Result;
             }
             // Cancelling the load dialog, or getting a null result from it, ends the load with no
             // change to the scene.
@@ -381,7 +381,7 @@ namespace TorroLor.Tabs
             }
 
 
-            if (autoSubSampling_Dicom)
+            if (_checkMaxDicomSize)
             {
                 // Stacks larger than 512 x 512 in plane or with more than 200 slices are rejected
                 // and nothing is loaded. No subsampling takes place here.
@@ -394,7 +394,7 @@ namespace TorroLor.Tabs
 
             // With the field at its initial true, the origin is always reset and the question
             // below is never asked.
-            if (SetVoxelTo0SliceHeigthSlice0)
+            if (_setOriginToZero)
             {
                 byteDicomList.SetOriginToZero();
             }
@@ -409,7 +409,7 @@ namespace TorroLor.Tabs
 
             // The orientation dialog is offered only when this flag is set. Cancelling the dialog
             // keeps the list as loaded.
-            if (_debug_save_dicom_display_data)
+            if (_offerOrientationDialog)
             {
                 var result1 = MessageBox.Show("Would you like to transform your medical data to match them to the resolution parameters?", "Auto correction Windows", MessageBoxButton.YesNo);
                 if (result1 == MessageBoxResult.Yes)
@@ -457,18 +457,17 @@ namespace TorroLor.Tabs
                     {
                         j++;
                     }
-                    var ddL = dicomList1.CreateSubSamplingDicomList(i, j, dicomList1.Count);
-                    args.Result = ddL;
+                    args.Result = dicomList1.CreateSubSamplingDicomList(i, j, dicomList1.Count);
 
                 }, delegate(object sender, RunWorkerCompletedEventArgs args)
                 {
-                    var dicomListx = args.Result as ByteDicomList;
-                    Trace.WriteLine("new dimensions" + dicomListx.Pixels1 + "x" + dicomListx.Pixels2);
+                    var paddedList = args.Result as ByteDicomList;
+                    Trace.WriteLine("new dimensions" + paddedList.Pixels1 + "x" + paddedList.Pixels2);
 
                     // Existing volumes are cleared only once the padded list is ready, so the old
                     // volume stays on screen while the resampling runs.
                     DeleteLastDicomData();
-                    AddDicom(dicomListx);
+                    AddDicom(paddedList);
                 }, delegate(object sender, RunWorkerCompletedEventArgs e2)
                 {
                 }, "Edditing.....", isProgressModel: false);
@@ -556,78 +555,68 @@ namespace TorroLor.Tabs
 
         private void SaveScreenshot()
         {
-            var x = new SaveFileDialog();
-            x.Filter = "*.png Format-Files|*.png";
-            if (x.ShowDialog() == true)
+            var dialog = new SaveFileDialog();
+            dialog.Filter = "*.png Format-Files|*.png";
+            if (dialog.ShowDialog() == true)
             {
-                String filename = x.FileName;
                 using (System.Drawing.Bitmap lastImage = _panel.GetScreenshot())
-                    lastImage.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
+                    lastImage.Save(dialog.FileName, System.Drawing.Imaging.ImageFormat.Png);
             }
         }
 
         private void SaveDisplayData(ByteDicomList dicomlist)
         {
-            SaveFileDialog x = new SaveFileDialog();
-            x.Filter = "*.xml Format-Files|*.xml";
-            if (x.ShowDialog() == true)
+            SaveFileDialog dialog = new SaveFileDialog();
+            dialog.Filter = "*.xml Format-Files|*.xml";
+            if (dialog.ShowDialog() == true)
             {
                 var images = dicomlist.GetDicomImages8Bit();
-                String projectFile = x.FileName;
+                String projectFile = dialog.FileName;
 
-                float Distance_X = dicomlist.PixelDistance1;
-                int Pixels_X = dicomlist.Pixels1;
+                XmlTextWriter writer = new XmlTextWriter(projectFile, System.Text.Encoding.UTF8);
+                writer.Formatting = Formatting.Indented;
+                writer.WriteStartDocument(false);
 
-                float Distance_Y = dicomlist.PixelDistance2;
-                int Pixels_Y = dicomlist.Pixels2;
-
-                float Distance_Z = dicomlist.PixelDistance3;
-                int Pixels_Z = dicomlist.Pixels3;
-
-                XmlTextWriter write2 = new XmlTextWriter(projectFile, System.Text.Encoding.UTF8);
-                write2.Formatting = Formatting.Indented;
-                write2.WriteStartDocument(false);
-
-                write2.WriteComment("Physical dimension of the voxel, that is used for volume rendering, " +
+                writer.WriteComment("Physical dimension of the voxel, that is used for volume rendering, " +
                                     "because the original dicom data was relinked and edited, " +
                                     "so that text-file especially edited for best performance, if you edit this text-file, " +
                                     "than you have to be sure that the voxels size matches the image count and image ection-size");
 
-                write2.WriteComment("X is the number of voxels on x-axes");
-                write2.WriteComment("Y is the number of voxels on y-axes is usally the layer that is left out at the garrerel-dicom,");
-                write2.WriteComment("Z is the number of voxels on z-axes. Z is normaly the dicom-Dimension.");
+                writer.WriteComment("X is the number of voxels on x-axes");
+                writer.WriteComment("Y is the number of voxels on y-axes is usally the layer that is left out at the garrerel-dicom,");
+                writer.WriteComment("Z is the number of voxels on z-axes. Z is normaly the dicom-Dimension.");
 
-                write2.WriteStartElement("Garrerel_DicomDisplayData");
+                writer.WriteStartElement("Garrerel_DicomDisplayData");
 
-                write2.WriteComment("Number of voxels on x-axes voxels");
+                writer.WriteComment("Number of voxels on x-axes voxels");
 
-                write2.WriteStartElement("Pixels_X");
-                write2.WriteString(Pixels_X.ToString());
-                write2.WriteEndElement();
+                writer.WriteStartElement("Pixels_X");
+                writer.WriteString(dicomlist.Pixels1.ToString());
+                writer.WriteEndElement();
 
-                write2.WriteStartElement("Pixels_Y");
-                write2.WriteString(Pixels_Y.ToString());
-                write2.WriteEndElement();
+                writer.WriteStartElement("Pixels_Y");
+                writer.WriteString(dicomlist.Pixels2.ToString());
+                writer.WriteEndElement();
 
-                write2.WriteStartElement("Pixels_Z");
-                write2.WriteString(Pixels_Z.ToString());
-                write2.WriteEndElement();
-                write2.WriteStartElement("Distance_X");
+                writer.WriteStartElement("Pixels_Z");
+                writer.WriteString(dicomlist.Pixels3.ToString());
+                writer.WriteEndElement();
+                writer.WriteStartElement("Distance_X");
                 // The "r" format with the invariant culture writes floats that read back to the
                 // same value, with a '.' separator on any system locale.
-                write2.WriteString(Distance_X.ToString("r", CultureInfo.InvariantCulture));
-                write2.WriteEndElement();
-                write2.WriteStartElement("Distance_Y");
-                write2.WriteString(Distance_Y.ToString("r", CultureInfo.InvariantCulture));
-                write2.WriteEndElement();
-                write2.WriteStartElement("Distance_Z");
-                write2.WriteString(Distance_Z.ToString("r", CultureInfo.InvariantCulture));
-                write2.WriteEndElement();
+                writer.WriteString(dicomlist.PixelDistance1.ToString("r", CultureInfo.InvariantCulture));
+                writer.WriteEndElement();
+                writer.WriteStartElement("Distance_Y");
+                writer.WriteString(dicomlist.PixelDistance2.ToString("r", CultureInfo.InvariantCulture));
+                writer.WriteEndElement();
+                writer.WriteStartElement("Distance_Z");
+                writer.WriteString(dicomlist.PixelDistance3.ToString("r", CultureInfo.InvariantCulture));
+                writer.WriteEndElement();
 
-                write2.WriteEndElement();
+                writer.WriteEndElement();
 
-                write2.Flush();
-                write2.Close();
+                writer.Flush();
+                writer.Close();
 
                 // One PNG is written per slice, after the XML file has been closed.
                 for (int i = 0; i < images.Length; i++)
@@ -635,7 +624,7 @@ namespace TorroLor.Tabs
                     // The slice file names come from the XML path. For example, "scan.xml" gives
                     // "scan0000.png", "scan0001.png" and so on. The format pads to at least four
                     // digits, so slice 10000 gives "scan10000.png".
-                    String filename = Path.ChangeExtension(x.FileName, null) + i.ToString("0000") + ".png";
+                    String filename = Path.ChangeExtension(dialog.FileName, null) + i.ToString("0000") + ".png";
 
                     images[i].Bitmap.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
                 }
@@ -644,13 +633,13 @@ namespace TorroLor.Tabs
 
         private void SaveGarrerelFile(ByteDicomList dicomlist)
         {
-            SaveFileDialog x = new SaveFileDialog();
-            x.Filter = "*.garrerel Format-Files|*.garrerel";
-            if (x.ShowDialog() == true)
+            SaveFileDialog dialog = new SaveFileDialog();
+            dialog.Filter = "*.garrerel Format-Files|*.garrerel";
+            if (dialog.ShowDialog() == true)
             {
                 string info;
                 // The detail string returned by SaveDicom is not included in the failure message.
-                if (DicomWriter.SaveDicom(x.FileName, dicomlist, out info))
+                if (DicomWriter.SaveDicom(dialog.FileName, dicomlist, out info))
 
 
                     MessageBox.Show("Save successful",
@@ -675,13 +664,13 @@ namespace TorroLor.Tabs
 
         private void SaveIsoSurfaceMesh(byte threshold, ByteDicomList dicomList)
         {
-            var x = new SaveFileDialog();
-            x.Filter = "*.off Format-Files|*.off";
-            if (x.ShowDialog() == true)
+            var dialog = new SaveFileDialog();
+            dialog.Filter = "*.off Format-Files|*.off";
+            if (dialog.ShowDialog() == true)
             {
                 _backgroundWorker.Title = "Creation of editet dicom: " + threshold + "/" + 255;
                 // This worker is created once in the constructor and reused for every mesh export.
-                _backgroundWorker.RunWorkerAsync(new object[] { dicomList, threshold, x.FileName });
+                _backgroundWorker.RunWorkerAsync(new object[] { dicomList, threshold, dialog.FileName });
             }
         }
 
