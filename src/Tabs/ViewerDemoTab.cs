@@ -55,7 +55,7 @@ namespace TorroLor.Tabs
         private readonly Uri _colorSchemaUri = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/Color-Schema-Bones-Enhenced.png",
           UriKind.RelativeOrAbsolute);
 
-        private readonly Uri _reload_data = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/GUI-set_image_prozessing-icon.png",
+        private readonly Uri _reloadDataUri = new Uri("pack://application:,,,/" + Assembly.GetCallingAssembly().GetName() + ";component/Resources/GUI-set_image_prozessing-icon.png",
          UriKind.RelativeOrAbsolute);
         public bool UseMaxDicomSize = true;
 
@@ -248,7 +248,7 @@ namespace TorroLor.Tabs
             btnSaveDisplayData.Name = "But1";
             btnSaveDisplayData.Label = "Reload from dicom cash";
             btnSaveDisplayData.ToolTip = "Can be edidet later";
-            btnSaveDisplayData.LargeImageSource = new BitmapImage(_reload_data);
+            btnSaveDisplayData.LargeImageSource = new BitmapImage(_reloadDataUri);
 
             // Despite its label, this button writes the XML metadata and PNG slices of the bound
             // volume.
@@ -411,8 +411,8 @@ namespace TorroLor.Tabs
             // keeps the list as loaded.
             if (_offerOrientationDialog)
             {
-                var result1 = MessageBox.Show("Would you like to transform your medical data to match them to the resolution parameters?", "Auto correction Windows", MessageBoxButton.YesNo);
-                if (result1 == MessageBoxResult.Yes)
+                var result = MessageBox.Show("Would you like to transform your medical data to match them to the resolution parameters?", "Auto correction Windows", MessageBoxButton.YesNo);
+                if (result == MessageBoxResult.Yes)
                 {
 
                     DicomOrientationControlWindow dicomOrientationControlWindow =
